@@ -59,7 +59,7 @@ namespace trcmbkup
 					{
 						// The dropped file's path, not its contents, decides which current save is
 						// overwritten; if that save was not found, its slot is null and File.Copy
-						// throws.
+						// throws ArgumentNullException, reported as no save found.
 						if (restfile.IndexOf("ixvevo") != -1)
 						{
 							Console.WriteLine("Webのセーブデータをリストアします。");
@@ -81,6 +81,10 @@ namespace trcmbkup
 					catch (UnauthorizedAccessException) //アクセス権がないとき
 					{
 						Console.WriteLine("アクセスが拒否されました。");
+					}
+					catch (ArgumentNullException) //リストア先のセーブデータがないとき
+					{
+						Console.WriteLine("セーブデータが見つかりません。");
 					}
 				}
 				else
@@ -111,8 +115,8 @@ namespace trcmbkup
 					try
 					{
 						// When several matching files exist for one site, the later one in the
-						// search results overwrites the earlier one in save, but datanum still
-						// counts each, so two web saves with no local save also give 2.
+						// search results overwrites the earlier one in save; datanum counts each,
+						// so the choice below is offered only when both sites have a save.
 						if (realPath[i].IndexOf(@"ixvevo.net") != -1)
 						{
 							save[0] = realPath[i];
@@ -137,14 +141,16 @@ namespace trcmbkup
 				}
 				else
 				{
-					if (datanum == 2)
+					if (save[0] != null && save[1] != null)
 					{
 						Console.WriteLine("Webとローカルの両方のセーブデータが見つかりました。");
 						Console.WriteLine("0を入力するとWebの、1を入力するとローカルのセーブデータを取得します。");
 						Console.Write("セーブデータの選択:");
-						// Only the first character is read; any other key matches no case, so
-						// nothing is copied, yet the completion message below still prints.
+						// Only the first character is read, and the rest of the line is dropped so
+						// that the final key wait still waits; any other key matches no case, so
+						// nothing is copied and no completion is reported.
 						selectnum = Console.Read();
+						Console.ReadLine();
 					}
 					DateTime dt = DateTime.Now;
 					/* バックアップ–時刻の抽出 */
@@ -172,18 +178,20 @@ namespace trcmbkup
 							case 0:
 							// Console.Read returns a character code, so the typed key arrives as
 							// '0' (48) or '1' (49), while case 0 and case 1 take the value set
-							// during the search when only one save exists.
+							// during the search when only one site has a save.
 							case '0':
 								Console.WriteLine("Webのセーブデータを取得します。");
 								// The timestamp is precise to the second, so a second backup
 								// within the same second fails, because File.Copy does not
 								// overwrite here.
 								File.Copy(save[0], @"backup\" + saveformat + @"ixvevo.tracom_v1.sol");
+								Console.WriteLine("バックアップが完了しました。");
 								break;
 							case 1:
 							case '1':
 								Console.WriteLine("ローカルのセーブデータを取得します。");
 								File.Copy(save[1], @"backup\" + saveformat + @"localhost.tracom_v1.sol");
+								Console.WriteLine("バックアップが完了しました。");
 								break;
 						}
 					}
@@ -191,7 +199,6 @@ namespace trcmbkup
 					{
 						Console.WriteLine("アクセスが拒否されました。");
 					}
-					Console.WriteLine("バックアップが完了しました。");
 				}
 			}
 			else

@@ -83,6 +83,16 @@ namespace trcmbkup.Tests
 		}
 
 		[Fact]
+		public void RestoreWithNoCurrentSaveOfThatSiteSaysSo()
+		{
+			Write(LocalSave, "tracom_v1 local");
+			string dropped = Path.Combine(Work, "20260101000000ixvevo.tracom_v1.sol");
+			Write(dropped, "tracom_v1 older web");
+			Assert.Contains("セーブデータが見つかりません。", Run("", dropped));
+			Assert.Equal("tracom_v1 local", File.ReadAllText(LocalSave));
+		}
+
+		[Fact]
 		public void BackupOfBothSavesTakesTheTypedChoice()
 		{
 			WriteBothSaves();
