@@ -26,8 +26,8 @@ namespace trcmbkup
 				{
 					Console.WriteLine("セーブデータを検出しました。");
 
-					string param = Environment.GetEnvironmentVariable("USERPROFILE").ToString();
-					string targetFolder = param + @"\AppData\Roaming\Macromedia\Flash Player\#SharedObjects"; //フォルダを指定する
+					string userProfile = Environment.GetEnvironmentVariable("USERPROFILE").ToString();
+					string targetFolder = userProfile + @"\AppData\Roaming\Macromedia\Flash Player\#SharedObjects"; //フォルダを指定する
 					string targetFile = "tracom_v1"; //検索する文字列を指定する
 					bool ignoreCase = false;
 					SearchOption searchType = SearchOption.SearchAllSubDirectories; //すべてのサブディレクトリを対象にする
@@ -95,8 +95,8 @@ namespace trcmbkup
 			}
 			else if (drag1.Length == 1)
 			{
-				string param = Environment.GetEnvironmentVariable("USERPROFILE").ToString();
-				string targetFolder = param + @"\AppData\Roaming\Macromedia\Flash Player\#SharedObjects"; //フォルダを指定する
+				string userProfile = Environment.GetEnvironmentVariable("USERPROFILE").ToString();
+				string targetFolder = userProfile + @"\AppData\Roaming\Macromedia\Flash Player\#SharedObjects"; //フォルダを指定する
 				string targetFile = "tracom_v1"; //検索する文字列を指定する
 				bool ignoreCase = false;
 				SearchOption searchType = SearchOption.SearchAllSubDirectories; //すべてのサブディレクトリを対象にする
