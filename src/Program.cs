@@ -12,12 +12,12 @@ namespace trcmbkup
 			Console.WriteLine("=== 全国制覇! とれいんCombat セーブデータ管理ツール ===");
 
 			// Element 0 is the program path, so a length of 2 means exactly one dropped file.
-			string[] drag1 = Environment.GetCommandLineArgs(); //ドロップされたファイル名を取得
+			string[] commandLineArgs = Environment.GetCommandLineArgs(); //ドロップされたファイル名を取得
 
 			/* もしドロップされたのがセーブデータだったらリストアする */
-			if (drag1.Length == 2)
+			if (commandLineArgs.Length == 2)
 			{
-				string restfile = (drag1[1]);
+				string restfile = commandLineArgs[1];
 
 
 				// The match on tracom_v1 is case-sensitive, so any other casing is rejected as not
@@ -93,7 +93,7 @@ namespace trcmbkup
 				}
 				/* バックアップ */
 			}
-			else if (drag1.Length == 1)
+			else if (commandLineArgs.Length == 1)
 			{
 				string userProfile = Environment.GetEnvironmentVariable("USERPROFILE").ToString();
 				string targetFolder = userProfile + @"\AppData\Roaming\Macromedia\Flash Player\#SharedObjects"; //フォルダを指定する
